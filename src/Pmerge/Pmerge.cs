@@ -6,8 +6,10 @@ using Microsoft.VisualBasic;
 using Microsoft.VisualBasic.CompilerServices;
 using PdfSharp;
 using PdfSharp.Drawing;
+using PdfSharp.Fonts;
 using PdfSharp.Pdf;
 using PdfSharp.Pdf.IO;
+using PdfSharp.Snippets.Font;
 using static Microsoft.VisualBasic.Interaction;
 
 namespace Pmerge
@@ -34,6 +36,14 @@ namespace Pmerge
 		public string CustomText;
 
 		public object CustomTextJustify;
+
+		// PDFsharp 6 resolves no font by itself: Windows draws from its fonts folder, elsewhere
+		// the fallback's embedded fonts stand in for Verdana. Static, so out of the COM layout.
+		static Pmerge()
+		{
+			GlobalFontSettings.UseWindowsFontsUnderWindows = true;
+			GlobalFontSettings.FallbackFontResolver = new FailsafeFontResolver();
+		}
 
 		public Pmerge()
 		{

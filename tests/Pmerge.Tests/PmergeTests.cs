@@ -9,6 +9,8 @@ using System.Windows.Forms;
 using PdfSharp;
 using PdfSharp.Drawing;
 using PdfSharp.Pdf;
+using PdfSharp.Pdf.Content;
+using PdfSharp.Pdf.Content.Objects;
 using PdfSharp.Pdf.IO;
 using Xunit;
 using PageSizeConverter = PmergeLib::PdfSharp.PageSizeConverter;
@@ -52,6 +54,36 @@ public class PmergeTests : IDisposable
 		Assert.True(error == null, error);
 		return pdf.OutPutDoc;
 	}
+
+	// The strings drawn on the first page of a one-page Letter merge, with the Td position of each.
+	List<(string Text, double X, double Y)> Stamp(Action<Pmerge.Pmerge> set)
+	{
+		using (var doc = PdfReader.Open(Merge(set, MakePdf("in.pdf", 1, PageSize.Letter)), PdfDocumentOpenMode.Import))
+		{
+			return Strings(doc.Pages[0]);
+		}
+	}
+
+	static List<(string Text, double X, double Y)> Strings(PdfPage page)
+	{
+		var drawn = new List<(string, double, double)>();
+		double x = 0, y = 0;
+		foreach (COperator op in ContentReader.ReadContent(page).OfType<COperator>())
+		{
+			if (op.OpCode.Name == "Td")
+			{
+				x = Number(op.Operands[0]);
+				y = Number(op.Operands[1]);
+			}
+			else if (op.OpCode.Name == "Tj")
+			{
+				drawn.Add((((CString)op.Operands[0]).Value, x, y));
+			}
+		}
+		return drawn;
+	}
+
+	static double Number(CObject value) => value is CReal real ? real.Value : ((CInteger)value).Value;
 
 	// Runs show, closes the message box it opens from another thread, and returns the box's caption and text.
 	static (string Caption, string Text) CloseBox(Action show)
@@ -142,5 +174,52 @@ public class PmergeTests : IDisposable
 		Assert.Equal((612.0, 792.0), (letter.Width, letter.Height));
 		Assert.True(ledger.Width > ledger.Height);
 		Assert.Throws<ArgumentException>(() => PageSizeConverter.ToSize((PageSize)9999));
+	}
+
+	[Fact]
+	public void PageNumbersCountThePagesOfAllInputs()
+	{
+		string output = Merge(p => p.CreatePageNumbers = true, MakePdf("a.pdf", 2, PageSize.Letter), MakePdf("b.pdf", 1, PageSize.A4));
+
+		using (var doc = PdfReader.Open(output, PdfDocumentOpenMode.Import))
+		{
+			Assert.Equal(new[] { "Page 1 of 3", "Page 2 of 3", "Page 3 of 3" }, doc.Pages.Cast<PdfPage>().Select(page => Strings(page).Single().Text));
+		}
+	}
+
+	[Fact]
+	public void JustifyMarginAndLinesUpPlaceThePageNumber()
+	{
+		var center = Stamp(p => { p.CreatePageNumbers = true; p.Margin = 20; }).Single();
+		double textWidth = 612 - 2 * center.X;
+		double fontHeight = new XFont("Verdana", 8.0).Height;
+
+		Assert.Equal(20, Stamp(p => { p.CreatePageNumbers = true; p.Margin = 20; p.Justify = "Left"; }).Single().X, 3);
+		Assert.Equal(612 - 20, Stamp(p => { p.CreatePageNumbers = true; p.Margin = 20; p.Justify = "Right"; }).Single().X + textWidth, 3);
+		Assert.Equal(center.X, Stamp(p => { p.CreatePageNumbers = true; p.Margin = 20; p.Justify = "right"; }).Single().X, 3);
+		Assert.Equal(center.Y + 2 * fontHeight, Stamp(p => { p.CreatePageNumbers = true; p.LinesUp = 3; }).Single().Y, 3);
+	}
+
+	[Fact]
+	public void CustomTextJoinsThePageNumberOnlyWhenJustifiedAlike()
+	{
+		foreach (var (justify, joined) in new[] { ("Center", "Draft: Page 1 of 1"), ("Right", "Draft: Page 1 of 1"), ("Left", "Page 1 of 1Draft: ") })
+		{
+			var drawn = Stamp(p => { p.CreatePageNumbers = true; p.CustomText = "Draft: "; p.Justify = justify; p.CustomTextJustify = justify; });
+			Assert.Equal(joined, drawn.Single().Text);
+		}
+
+		var apart = Stamp(p => { p.CreatePageNumbers = true; p.CustomText = "Draft"; p.Margin = 20; p.Justify = "Right"; p.CustomTextJustify = "Left"; });
+		Assert.Equal(2, apart.Count);
+		Assert.True(apart.Single(s => s.Text == "Page 1 of 1").X > 306);
+		Assert.Equal(20, apart.Single(s => s.Text == "Draft").X, 3);
+	}
+
+	[Fact]
+	public void CustomTextAloneIsDrawnAgainstTheEdgeWhenItsJustificationIsUnknown()
+	{
+		var drawn = Stamp(p => { p.CustomText = "Draft"; p.Margin = 20; p.CustomTextJustify = "middle"; }).Single();
+
+		Assert.Equal(("Draft", 0.0), (drawn.Text, drawn.X));
 	}
 }
