@@ -109,9 +109,15 @@ public class PmergeTests : IDisposable
 			}
 		});
 		closer.Start();
-		show();
-		Volatile.Write(ref shown, true);
-		closer.Join();
+		try
+		{
+			show();
+		}
+		finally
+		{
+			Volatile.Write(ref shown, true);
+			closer.Join();
+		}
 		return (caption, text);
 	}
 
