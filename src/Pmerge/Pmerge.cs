@@ -95,8 +95,7 @@ namespace Pmerge
 						// disposed once its pages have been added.
 						using (PdfDocument pdfDoc = PdfReader.Open(current, PdfDocumentOpenMode.Import))
 						{
-							int num = pdfDoc.PageCount - 1;
-							for (int i = 0; i <= num; i++)
+							for (int i = 0; i < pdfDoc.PageCount; i++)
 							{
 								targetDoc.AddPage(pdfDoc.Pages[i]);
 							}
@@ -125,10 +124,8 @@ namespace Pmerge
 		{
 			XFont font = new XFont("Verdana", 8.0);
 			XBrush blue = XBrushes.Black;
-			int count = pdfDoc.Pages.Count;
-			string pageCount = count.ToString();
-			count = pdfDoc.Pages.Count - 1;
-			for (int pageNum = 0; pageNum <= count; pageNum++)
+			string pageCount = pdfDoc.Pages.Count.ToString();
+			for (int pageNum = 0; pageNum < pdfDoc.Pages.Count; pageNum++)
 			{
 				PdfPage page = pdfDoc.Pages[pageNum];
 				XStringFormat mode = XStringFormats.Center;
@@ -145,41 +142,40 @@ namespace Pmerge
 						break;
 					case "Right":
 						mode = XStringFormats.CenterRight;
-						marginleft = 0 - Margin;
+						marginleft = -Margin;
 						break;
 				}
 				// An unmatched custom justification draws left-aligned against the page edge, with
 				// no margin.
 				XStringFormat customMode = XStringFormats.CenterLeft;
 				int customMarginleft = 0;
-				object customTextJustify = CustomTextJustify;
-				if (Operators.ConditionalCompareObjectEqual(customTextJustify, "Center", false))
+				if (Operators.ConditionalCompareObjectEqual(CustomTextJustify, "Center", false))
 				{
 					customMode = XStringFormats.Center;
 				}
-				else if (Operators.ConditionalCompareObjectEqual(customTextJustify, "Left", false))
+				else if (Operators.ConditionalCompareObjectEqual(CustomTextJustify, "Left", false))
 				{
 					customMode = XStringFormats.CenterLeft;
 					customMarginleft = Margin;
 				}
-				else if (Operators.ConditionalCompareObjectEqual(customTextJustify, "Right", false))
+				else if (Operators.ConditionalCompareObjectEqual(CustomTextJustify, "Right", false))
 				{
 					customMode = XStringFormats.CenterRight;
-					customMarginleft = 0 - Margin;
+					customMarginleft = -Margin;
 				}
 				// The band's top sits font.Height × LinesUp above the bottom edge; with a font
 				// height of 10 on a 792-point page, LinesUp = 2 gives y = 772.
-				XRect rect = new XRect(marginleft, page.Height - (font.Height * (double)LinesUp), page.Width, font.Height);
-				XRect customRect = new XRect(customMarginleft, page.Height - (font.Height * (double)LinesUp), page.Width, font.Height);
+				XRect rect = new XRect(marginleft, page.Height - (font.Height * LinesUp), page.Width, font.Height);
+				XRect customRect = new XRect(customMarginleft, page.Height - (font.Height * LinesUp), page.Width, font.Height);
 				// Page number and custom text are joined into one string only when both are on and
 				// both justifications match exactly, case included; otherwise each is drawn
 				// separately with its own alignment.
-				if (Conversions.ToBoolean(Operators.AndObject(CreatePageNumbers && !string.IsNullOrEmpty(CustomText), Operators.CompareObjectEqual(Justify, CustomTextJustify, false))))
+				if (CreatePageNumbers && !string.IsNullOrEmpty(CustomText) && Operators.ConditionalCompareObjectEqual(Justify, CustomTextJustify, false))
 				{
 					string pageNumbString = "Page " + (pageNum + 1) + " of " + pageCount;
 					// Center and Right put the custom text first, while Left puts it after; no
 					// separator is inserted.
-					if (Justify == "Center" | Justify == "Right")
+					if (Justify == "Center" || Justify == "Right")
 					{
 						pageNumbString = CustomText + pageNumbString;
 					}
