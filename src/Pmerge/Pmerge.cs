@@ -123,7 +123,7 @@ namespace Pmerge
 		private void AddPageNumbs(PdfDocument pdfDoc)
 		{
 			XFont font = new XFont("Verdana", 8.0);
-			XBrush blue = XBrushes.Black;
+			XBrush brush = XBrushes.Black;
 			string pageCount = pdfDoc.Pages.Count.ToString();
 			for (int pageNum = 0; pageNum < pdfDoc.Pages.Count; pageNum++)
 			{
@@ -183,25 +183,25 @@ namespace Pmerge
 					{
 						pageNumbString += CustomText;
 					}
-					using (XGraphics gfx1 = XGraphics.FromPdfPage(page))
+					using (XGraphics gfx = XGraphics.FromPdfPage(page))
 					{
-						gfx1.DrawString(pageNumbString, font, blue, customRect, mode);
+						gfx.DrawString(pageNumbString, font, brush, customRect, mode);
 					}
 				}
 				else
 				{
 					if (CreatePageNumbers)
 					{
-						using (XGraphics gfx2 = XGraphics.FromPdfPage(page))
+						using (XGraphics gfx = XGraphics.FromPdfPage(page))
 						{
-							gfx2.DrawString("Page " + (pageNum + 1) + " of " + pageCount, font, blue, rect, mode);
+							gfx.DrawString("Page " + (pageNum + 1) + " of " + pageCount, font, brush, rect, mode);
 						}
 					}
 					if (!string.IsNullOrEmpty(CustomText))
 					{
-						using (XGraphics gfx3 = XGraphics.FromPdfPage(page))
+						using (XGraphics gfx = XGraphics.FromPdfPage(page))
 						{
-							gfx3.DrawString(CustomText, font, blue, customRect, customMode);
+							gfx.DrawString(CustomText, font, brush, customRect, customMode);
 						}
 					}
 				}
