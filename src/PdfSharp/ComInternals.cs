@@ -1,8 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
-using Microsoft.Win32;
 using PdfSharp.Drawing;
-using PdfSharp.Internal;
 
 namespace PdfSharp
     {
